@@ -198,13 +198,7 @@ namespace VokablenCVS
                 result = Console.ReadLine();
             }
 
-            // The exit number is checked only against the first valid number entered.
-            if (select == exit_counter)
-            {
-                return "quit";
-            }
-
-            while(!select_list.ContainsKey(select) )
+            while(!select_list.ContainsKey(select) && select != exit_counter)
             {
                 Console.WriteLine("Could not find your selection '" + select + "'");
                 Console.Write(">> ");
@@ -216,6 +210,12 @@ namespace VokablenCVS
                     Console.Write(">> ");
                     result = Console.ReadLine();
                 }
+            }
+
+            // The exit number returns "quit" whenever it is entered.
+            if (select == exit_counter)
+            {
+                return "quit";
             }
 
             return select_list[select];
@@ -281,9 +281,9 @@ namespace VokablenCVS
         }
 
         /// <summary>
-        /// Only the first wordCount entries of the list are asked, in list order, while Count is
-        /// the full list size. With 10 words, wordCount falls in 1..10, and the result prints as
-        /// Right out of 10.
+        /// Only the first wordCount entries of the list are asked, in list order, and Count is
+        /// wordCount. With 10 words, wordCount falls in 1..10, and the result prints as Right out
+        /// of wordCount.
         /// </summary>
         static Result TestWords(List<Word> words)
         {
@@ -291,11 +291,10 @@ namespace VokablenCVS
             Random r = new Random(DateTime.Now.Second);
             Result result = new Result();
 
-            result.Count = words.Count;
-
             // The upper bound is exclusive, so at least one word and at most words.Count words are
             // asked.
             int wordCount = r.Next(1, words.Count+1);
+            result.Count = wordCount;
 
             for(int i = 0; i < wordCount; i++)
             {

@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using LetterDB;
 using Versioner;
-using VokablenCVS;
 using Xunit;
 
 namespace VokablenCVS.Tests

@@ -163,6 +163,7 @@ namespace VokablenCVS
                 string line = sr.ReadLine();
                 if (!line.StartsWith("#"))
                 {
+                    sr.Close();
                     return line;
                 }
             }
@@ -235,12 +236,12 @@ namespace VokablenCVS
             List<Word> result = new List<Word>();
             var sr = new StreamReader(file);
 
-            do
+            while (!sr.EndOfStream)
             {
                 string line = sr.ReadLine();
                 result.Add(ParseEntry(line));
             }
-            while (!sr.EndOfStream);
+            sr.Close();
             return result;
         }
 
@@ -291,9 +292,9 @@ namespace VokablenCVS
             Random r = new Random(DateTime.Now.Second);
             Result result = new Result();
 
-            // The upper bound is exclusive, so at least one word and at most words.Count words are
-            // asked.
-            int wordCount = r.Next(1, words.Count+1);
+            // The upper bound is exclusive, so at least one word (none from an empty zone) and at
+            // most words.Count words are asked.
+            int wordCount = r.Next(Math.Min(1, words.Count), words.Count+1);
             result.Count = wordCount;
 
             for(int i = 0; i < wordCount; i++)

@@ -356,12 +356,12 @@ namespace VokablenCVS
 
         static void LoadWordDataXML()
         {
-            StreamReader sw = new StreamReader(data_path, Encoding.UTF8);
+            StreamReader sr = new StreamReader(data_path, Encoding.UTF8);
             XmlSerializer ser = new XmlSerializer(typeof(List<Zone>));
             // This replaces the whole list, so it has to run before the updates are applied.
-            data = (List<Zone>)ser.Deserialize(sw);
+            data = (List<Zone>)ser.Deserialize(sr);
 
-            sw.Close();
+            sr.Close();
         }
     }
 }

@@ -41,7 +41,7 @@ namespace VokablenCVS
         private static string user_lang = null;
         private static Translator translator = new Translator();
         private static List<Zone> data = new List<Zone>();
-        private static VersionMaker version_data = new VersionMaker("data");
+        private static VersionMaker version_data = new VersionMaker(new_data_path);
 
         private const string data_path = "data.xml";
         private const string new_data_path = "data";
